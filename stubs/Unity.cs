@@ -266,7 +266,12 @@ namespace UnityEngine
         // Two points, as value fields so that a copy's are its own.
         Vector3 start, end;
 
-        public void SetPosition(int index, Vector3 position) => (index == 0 ? ref start : ref end) = position;
+        public void SetPosition(int index, Vector3 position)
+        {
+            if (index == 0) start = position;
+            else end = position;
+        }
+
         public Vector3 GetPosition(int index) => index == 0 ? start : end;
     }
 
