@@ -73,15 +73,18 @@ public static class Host
         return prefabs.specialEnemies;
     }
 
-    // A spawn menu waking with its database in place.
+    // Spawn menus waking in two levels with one database.
     public static SpawnableObject[] SpawnMenu()
     {
         var objects = ScriptableObject.CreateInstance<SpawnableObjectsDatabase>();
         objects.enemies = new[] { ScriptableObject.CreateInstance<SpawnableObject>() };
-        var menu = new GameObject("SpawnMenu");
-        menu.SetActive(false);
-        menu.AddComponent<SpawnMenu>().objects = objects;
-        menu.SetActive(true);
+        for (int i = 0; i < 2; i++)
+        {
+            var menu = new GameObject("SpawnMenu");
+            menu.SetActive(false);
+            menu.AddComponent<SpawnMenu>().objects = objects;
+            menu.SetActive(true);
+        }
         return objects.enemies;
     }
 

@@ -323,7 +323,7 @@ namespace BigSillyGutterman
                 // because the flag is static and stays set.
                 var vars = injectedEndless;
                 Debug.Log("try inject gutter");
-                if (!vars)
+                if (!vars && tcbundle != null)
                 {
                     injectedEndless = true;
                     var oldEnemies = ___prefabs.specialEnemies;
@@ -341,6 +341,8 @@ namespace BigSillyGutterman
             [HarmonyPatch(typeof(SpawnMenu), "Awake")]
             public static void InjectSpawnmenu(ref SpawnableObjectsDatabase ___objects)
             {
+                if (injectedSpawnmenu || tcbundle == null) return;
+                injectedSpawnmenu = true;
                 var oldEnemies = ___objects.enemies;
                 var newEnemies = new SpawnableObject[oldEnemies.Length + 1];
                 Array.Copy(oldEnemies, newEnemies, oldEnemies.Length);

@@ -93,7 +93,6 @@ public class PluginTests
         Assert.Equal(Vector3.zero, beam.line.GetPosition(0));
         Host.Sphere("BigEnemies", new Vector3(0f, 1f, 5f), 2f);
         beam.fakeStartPoint = new Vector3(1f, 2f, 3f);
-        // Big enemies stop the beam only while it can hit the player and its cooldown is over.
         foreach (var (canHitPlayer, cooldown, end) in new[] { (false, 0f, 100f), (true, 1f, 100f), (true, 0f, 3.27f) })
         {
             Assert.Equal(new Vector3(0f, 0f, -1f), beam.hitParticle.transform.forward);
@@ -146,7 +145,7 @@ public class PluginTests
     }
 
     [Fact]
-    public void SpawnMenuEndsWithCrabbySpawnable()
+    public void SpawnMenusEndWithOneCrabbySpawnable()
     {
         Host.Load();
         Assert.Equal(new[] { "SpawnableObject", "CrabbySpawnable" }, Host.SpawnMenu().Select(e => e.name));
