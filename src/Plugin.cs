@@ -1,26 +1,11 @@
 using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
 using System;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.AddressableAssets;
-using UnityEngine.ResourceManagement;
-using UnityEngine.AI;
-using UnityEngine.Audio;
-using UnityEngine.Events;
-using UnityEngine.EventSystems;
-using UnityEngine.Networking;
-using UnityEngine.Rendering;
-using UnityEngine.Playables;
-using UnityEngine.U2D;
-using UnityEngine.Serialization;
-using UnityEngine.TextCore;
-using UnityEngine.TextCore.LowLevel;
 
 namespace BigSillyGutterman
 {

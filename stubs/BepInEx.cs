@@ -15,7 +15,3 @@ namespace BepInEx
     {
     }
 }
-
-// Named in Plugin.cs's using directives only: one empty type that BepInEx has there.
-namespace BepInEx.Configuration { public class ConfigFile { } }
-namespace BepInEx.Logging { public class ManualLogSource { } }

@@ -366,13 +366,3 @@ namespace UnityEngine.AI
         public float speed;
     }
 }
-
-// Named in Plugin.cs's using directives only: one empty type each that the engine has there.
-namespace UnityEngine.Audio { public class AudioMixer : Object { } }
-namespace UnityEngine.EventSystems { public class EventSystem : MonoBehaviour { } }
-namespace UnityEngine.Networking { public class UnityWebRequest { } }
-namespace UnityEngine.Rendering { public class CommandBuffer { } }
-namespace UnityEngine.Playables { public class PlayableDirector : MonoBehaviour { } }
-namespace UnityEngine.U2D { public class SpriteAtlas : Object { } }
-namespace UnityEngine.Serialization { public class FormerlySerializedAsAttribute : System.Attribute { } }
-namespace UnityEngine.TextCore.LowLevel { public class FontEngine { } }
