@@ -46,15 +46,12 @@ namespace BigSillyGutterman
             foreach (Transform i in gobject.transform)
             {
                 i.gameObject.layer = LayerMask.NameToLayer(layername);
-                Transform j;
-                j = i.GetComponentInChildren<Transform>();
-                if (j != null) SetLayerRecursive(i.gameObject, layername);
+                if (i.GetComponentInChildren<Transform>() != null) SetLayerRecursive(i.gameObject, layername);
             }
         }
         public Vector3 Shake(Vector3 originpos, Vector3 pos, float shakeamt)
         {
-            Vector3 shakedir = Vector3.zero;
-            shakedir = pos + new Vector3(UnityEngine.Random.Range(-shakeamt, shakeamt), UnityEngine.Random.Range(-shakeamt, shakeamt), UnityEngine.Random.Range(-shakeamt, shakeamt));
+            Vector3 shakedir = pos + new Vector3(UnityEngine.Random.Range(-shakeamt, shakeamt), UnityEngine.Random.Range(-shakeamt, shakeamt), UnityEngine.Random.Range(-shakeamt, shakeamt));
             // Each axis is clamped to within 0.01 of originpos. For example, an origin x of 2
             // keeps x between 1.99 and 2.01, whatever shakeamt is.
             shakedir = new Vector3(Mathf.Clamp(shakedir.x, originpos.x - 0.01f, originpos.x + 0.01f), Mathf.Clamp(shakedir.y, originpos.y - 0.01f, originpos.y + 0.01f), Mathf.Clamp(shakedir.z, originpos.z - 0.01f, originpos.z + 0.01f));
@@ -90,7 +87,7 @@ namespace BigSillyGutterman
                 {
                     for (int i = 0; i < tcbundle.GetAllAssetNames().Length; i++)
                     {
-                        Log(tcbundle.GetAllAssetNames()[i].ToString(), 1);
+                        Log(tcbundle.GetAllAssetNames()[i], 1);
                     }
                 }
 
@@ -306,9 +303,8 @@ namespace BigSillyGutterman
             {
                 // Only the first EndlessGrid.Start appends the enemy. Later starts just log,
                 // because the flag is static and stays set.
-                var vars = injectedEndless;
                 Debug.Log("try inject gutter");
-                if (!vars && tcbundle != null)
+                if (!injectedEndless && tcbundle != null)
                 {
                     injectedEndless = true;
                     var oldEnemies = ___prefabs.specialEnemies;
