@@ -21,22 +21,22 @@ namespace BigSillyGutterman
             MonoSingleton<HudMessageReceiver>.Instance.SendHudMessage(msg, "", "", delay, silent);
         }
 
-        public static Type Fetch<Type>(string name)
+        public static T Fetch<T>(string name)
         {
             // WaitForCompletion blocks the calling frame until the Addressables load finishes.
-            return Addressables.LoadAssetAsync<Type>(name).WaitForCompletion();
+            return Addressables.LoadAssetAsync<T>(name).WaitForCompletion();
         }
-        public static Type FetchFromBundle<Type>(string name, bool autofill = false) where Type : UnityEngine.Object
+        public static T FetchFromBundle<T>(string name, bool autofill = false) where T : UnityEngine.Object
         {
             if (autofill == false)
             {
-                return tcbundle.LoadAsset<Type>(name);
+                return tcbundle.LoadAsset<T>(name);
             }
             else
             {
                 // When autofill is set, the bundle folder is prefixed, so "CrabbyTankData.asset"
                 // becomes "assets/formods/crabbytank/CrabbyTankData.asset".
-                return tcbundle.LoadAsset<Type>("assets/formods/crabbytank/" + name);
+                return tcbundle.LoadAsset<T>("assets/formods/crabbytank/" + name);
             }
         }
         public static void SetLayerRecursive(GameObject gobject, string layername)
@@ -199,7 +199,7 @@ namespace BigSillyGutterman
                     }
                     // This is the fallback hit normal for when the ray hits nothing. It points
                     // back along the beam, so the hit particle faces the camera.
-                    Vector3 vector = __instance.transform.forward * -1f;
+                    Vector3 hitNormal = __instance.transform.forward * -1f;
                     RaycastHit raycastHit;
                     LayerMask mask = LayerMaskDefaults.Get(LMD.Environment);
                     // Big enemies join the mask only while the beam can hit the player and its
@@ -211,7 +211,7 @@ namespace BigSillyGutterman
                     if (Physics.Raycast(__instance.transform.position, __instance.transform.forward, out raycastHit, float.PositiveInfinity, mask, QueryTriggerInteraction.Ignore))
                     {
                         __instance.hitPosition = raycastHit.point;
-                        vector = raycastHit.normal;
+                        hitNormal = raycastHit.normal;
                     }
                     else
                     {
@@ -221,7 +221,7 @@ namespace BigSillyGutterman
                     }
                     __instance.line.SetPosition(1, __instance.hitPosition);
                     __instance.hitParticle.transform.position = __instance.hitPosition;
-                    __instance.hitParticle.transform.forward = vector;
+                    __instance.hitParticle.transform.forward = hitNormal;
                     return false;
                 }
             }
